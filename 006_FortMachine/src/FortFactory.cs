@@ -1,0 +1,7 @@
+namespace FortMachine {
+    public class FortFactory {
+        public IEncryptionMachine CreateEncryptionMachine() {
+            return new AesEncryptionMachine();
+        }
+    }
+}
