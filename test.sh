@@ -6,5 +6,5 @@ gcc -shared -fPIC -o stubs/libuser32.so stubs/user32.c
 dotnet build tests -v q -nologo
 runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 scratch=$(mktemp -d)
-HOME=$scratch TMPDIR=$scratch MONO_REGISTRY_PATH=$scratch/machine APPDATA=$scratch/AppData MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/stubs \
+LC_ALL=C HOME=$scratch TMPDIR=$scratch MONO_REGISTRY_PATH=$scratch/machine APPDATA=$scratch/AppData MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/stubs \
   xvfb-run -a mono "$runner" bin/Tests.dll

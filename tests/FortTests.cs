@@ -71,8 +71,11 @@ public class FortTests
         var settings = SettingsLoader.Load();
         Assert.True(settings.AllowUnsecurePassphrases);
         settings.AllowUnsecurePassphrases = false;
+        settings.LastKnownCryptorFilename = "Määritys.txt";
         Assert.True(settings.Save());
-        Assert.False(SettingsLoader.Load().AllowUnsecurePassphrases);
+        settings = SettingsLoader.Load();
+        Assert.False(settings.AllowUnsecurePassphrases);
+        Assert.Equal("Määritys.txt", settings.LastKnownCryptorFilename);
 
         File.WriteAllText(conf, "{}");
         Assert.True(SettingsLoader.Load().AllowUnsecurePassphrases);

@@ -67,7 +67,7 @@ namespace FortSettings{
 			try {
 				string output = JsonConvert.SerializeObject(this, Formatting.Indented);
                 // Passing false overwrites any existing file instead of appending to it.
-                var writer = new StreamWriter(_path, false, Encoding.Default);
+                var writer = new StreamWriter(_path, false, Encoding.UTF8);
                 writer.Write(output);
                 writer.Close();
 			    return true;
