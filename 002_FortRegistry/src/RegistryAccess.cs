@@ -19,7 +19,8 @@ namespace FortRegistry
 		  // Registry key names are case-insensitive, so this lookup finds the key created below
 		  // despite the different casing. Defaults are written only when the per-user key is
 		  // absent, so existing settings are never overwritten.
-		  if (Registry.CurrentUser.OpenSubKey("Software\\FortCryptoextension", true) == null)
+		  using (RegistryKey existing = Registry.CurrentUser.OpenSubKey("Software\\FortCryptoextension", true))
+		  if (existing == null)
 			{
 			  RegistryKey rKey = Registry.CurrentUser.CreateSubKey("Software\\FortCryptoExtension");
 			  rKey.SetValue("LangPath", appPath);
