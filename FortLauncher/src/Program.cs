@@ -31,7 +31,7 @@ namespace FortLauncher {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
-                Translator languageTranslator = new FortLanguage.Translator(
+                Translator languageTranslator = new Translator(
                     RegistryAccess.GetTranslationPath(), false
                 );
                 // SetProcessDPIAware exists only in user32 on Vista (major version 6) and later,
@@ -63,8 +63,8 @@ namespace FortLauncher {
                     ));
                 }
 
-                FortMachine.IEncryptionMachine machine =
-                    new FortMachine.FortFactory().CreateEncryptionMachine();
+                IEncryptionMachine machine =
+                    new FortFactory().CreateEncryptionMachine();
                 // A null machine ends the program silently, with no message shown.
                 if(machine == null)
                 {

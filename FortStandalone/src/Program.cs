@@ -25,7 +25,7 @@ namespace FortStandalone {
             Application.SetCompatibleTextRenderingDefault(false);
 
             Properties settings = SettingsLoader.Load();
-            Translator languageTranslator = new FortLanguage.Translator(
+            Translator languageTranslator = new Translator(
                 RegistryAccess.GetTranslationPath(), false
             );
             IEncryptionMachine machine = new FortFactory().CreateEncryptionMachine();
