@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-
 namespace FortStandalone {
     /// <summary>
     /// Cap on files an unregistered copy may encrypt; mutable static field.
