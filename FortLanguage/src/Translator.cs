@@ -28,8 +28,7 @@ namespace FortLanguage {
             }
 
             var translations = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path));
-            string translation;
-            return translations.TryGetValue(text, out translation) ? translation : text;
+            return translations.TryGetValue(text, out string translation) ? translation : text;
         }
     }
 }
